@@ -625,9 +625,7 @@ namespace Mellaria.SAF.ServFunctions
                         errLine = 2;
                         FileStream stream = File.OpenRead(pFileName);
                         errLine = 3;
-                        // The array is one byte longer than the file, so it always ends in an
-                        // extra zero byte. An empty file gives a one-byte array.
-                        var bytes = new byte[(int)stream.Length + 1];
+                        var bytes = new byte[(int)stream.Length];
                         errLine = 4;
                         // One Read call is made, and its count is not checked.
                         stream.Read(bytes, 0, (int)stream.Length);
