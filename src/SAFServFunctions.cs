@@ -177,7 +177,7 @@ namespace Mellaria.SAF.ServFunctions
                 {
                     errLine = 13;
                     double fixedValue =
-                        Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Store", "", false));
+                        Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Store", 0, false));
                     double closeDate = Conversions.ToDate(get_ParamsValue(Params, new string[] { "CloseDate" }))
                         .ToOADate();
                     if (fixedValue < closeDate)
@@ -197,7 +197,7 @@ namespace Mellaria.SAF.ServFunctions
                     }
 
                     errLine = 17;
-                    double fixedBank = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Bank", "", false));
+                    double fixedBank = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Bank", 0, false));
                     closeDate = Conversions.ToDate(get_ParamsValue(Params, new string[] { "CloseDate" }))
                         .ToOADate();
                     if (fixedBank < closeDate)
@@ -214,7 +214,7 @@ namespace Mellaria.SAF.ServFunctions
                     }
 
                     errLine = 21;
-                    double fixedPurchase = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Purchase", "", false));
+                    double fixedPurchase = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Purchase", 0, false));
                     closeDate = Conversions.ToDate(get_ParamsValue(Params, new string[] { "CloseDate" }))
                         .ToOADate();
                     if (fixedPurchase < closeDate)
@@ -231,7 +231,7 @@ namespace Mellaria.SAF.ServFunctions
                     }
 
                     errLine = 25;
-                    double fixedSales = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Sales", "", false));
+                    double fixedSales = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Sales", 0, false));
                     closeDate = Conversions.ToDate(get_ParamsValue(Params, new string[] { "CloseDate" }))
                         .ToOADate();
                     if (fixedSales < closeDate)
@@ -248,7 +248,7 @@ namespace Mellaria.SAF.ServFunctions
                     }
 
                     errLine = 29;
-                    double fixedCA = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "CapitalAssets", "",
+                    double fixedCA = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "CapitalAssets", 0,
                         false));
                     closeDate = Conversions.ToDate(get_ParamsValue(Params, new string[] { "CloseDate" }))
                         .ToOADate();
@@ -266,7 +266,7 @@ namespace Mellaria.SAF.ServFunctions
                     }
 
                     errLine = 33;
-                    double fixedBookingOrder = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "BookingOrder", "",
+                    double fixedBookingOrder = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "BookingOrder", 0,
                         false));
                     closeDate = Conversions.ToDate(get_ParamsValue(Params, new string[] { "CloseDate" }))
                         .ToOADate();

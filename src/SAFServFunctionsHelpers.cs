@@ -1,6 +1,7 @@
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using Mellaria.SAF.SAFParamsTypeLib;
+using Mellaria.SAF.SAFTypeLibNET;
 
 namespace Mellaria.SAF.ServFunctions
 {
@@ -21,6 +22,21 @@ namespace Mellaria.SAF.ServFunctions
             str_systemPurchase,
             str_systemSales,
             str_systemWages
+        }
+
+        /// <summary>
+        /// The entry that the host calls. Params holds the host's callback under "CallBack" and the
+        /// function's own parameters. "ClosePeriod" returns the result of ClosePeriod.
+        /// </summary>
+        public static object Execute(string FunctionName, ref ISAFParams Params)
+        {
+            CallBack = (ISAFCallback)get_ParamsValue(Params, new string[] { "CallBack" });
+            if (Operators.CompareString(FunctionName, "ClosePeriod", true) == 0)
+            {
+                return ClosePeriod(ref Params);
+            }
+
+            return null;
         }
 
         /// <summary>
