@@ -175,5 +175,20 @@ namespace Mellaria.SAF.Tests
             Close("Store", SAFLanguageEnum.eEst, SAFMsgBoxResult.mbrNo);
             Assert.StartsWith("Osa lao dokumente enne ", Assert.Single(mCallBack.Shown));
         }
+
+        [Fact]
+        public void CheckCategoryFindsASameNamedLinkedCategory()
+        {
+            Sql("CREATE TABLE CustomerCat (ID INTEGER PRIMARY KEY, Category TEXT)");
+            Sql("CREATE TABLE CustomerCatRel (ID INTEGER PRIMARY KEY, IDCustomer INTEGER, IDCustomerCat INTEGER)");
+            Sql("INSERT INTO CustomerCat (ID, Category) VALUES (1, $p0), (2, $p0), (3, $p1), (4, $p2), (5, $p2)",
+                "Retail", "Wholesale", "");
+            Sql("INSERT INTO CustomerCatRel (IDCustomer, IDCustomerCat) VALUES ($p0, 1), ($p0, 5)", 7);
+            ISAFConnect connect = mConnect;
+
+            Assert.False(SAFServFunctions.CheckCategory(ref connect, "Customer", 7, 2));
+            Assert.True(SAFServFunctions.CheckCategory(ref connect, "Customer", 7, 3));
+            Assert.True(SAFServFunctions.CheckCategory(ref connect, "Customer", 7, 4));
+        }
     }
 }
