@@ -588,7 +588,7 @@ namespace Mellaria.SAF.ServFunctions
                         errLine = 6;
                         // In string mode the text is written as UTF-8 through StreamWriter, which
                         // puts a byte-order mark first.
-                        var writer = new StreamWriter(pFileName, false, Encoding.UTF8);
+                        using var writer = new StreamWriter(pFileName, false, Encoding.UTF8);
                         errLine = 7;
                         writer.Write(pBinData);
                         errLine = 8;
@@ -623,7 +623,7 @@ namespace Mellaria.SAF.ServFunctions
                     if (ReadMode == ReadMode.sBinary)
                     {
                         errLine = 2;
-                        FileStream stream = File.OpenRead(pFileName);
+                        using FileStream stream = File.OpenRead(pFileName);
                         errLine = 3;
                         var bytes = new byte[(int)stream.Length];
                         errLine = 4;
@@ -640,7 +640,7 @@ namespace Mellaria.SAF.ServFunctions
                         errLine = 8;
                         // A byte-order mark, when present, sets the encoding; otherwise the system
                         // default code page is used.
-                        StreamReader reader = new StreamReader(pFileName, Encoding.Default, true);
+                        using StreamReader reader = new StreamReader(pFileName, Encoding.Default, true);
                         errLine = 9;
                         result = reader.ReadToEnd();
                         errLine = 10;
