@@ -127,7 +127,7 @@ namespace Mellaria.SAF.ServFunctions
             ISAFObject obj;
             ISAFConnect connect;
             ISAFParams newParams;
-            ISAFObject issue;
+            ISAFObject reserved;
             string sysname = "";
             string className;
             int errLine = 1;
@@ -157,10 +157,10 @@ namespace Mellaria.SAF.ServFunctions
                 {
                     // The stored lock date is an OLE date read as an integer, so only whole days
                     // are compared.
-                    double fixedValue = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Booking", 0, false));
+                    double fixedBooking = Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Booking", 0, false));
                     double closeDate = Conversions.ToDate(get_ParamsValue(Params, new string[] { "CloseDate" }))
                         .ToOADate();
-                    if (fixedValue > closeDate)
+                    if (fixedBooking > closeDate)
                     {
                         errLine = 9;
                         result = true;
@@ -176,11 +176,11 @@ namespace Mellaria.SAF.ServFunctions
                 if (Operators.CompareString(sysname, "Booking", true) == 0)
                 {
                     errLine = 13;
-                    double fixedValue =
+                    double fixedStore =
                         Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Store", 0, false));
                     double closeDate = Conversions.ToDate(get_ParamsValue(Params, new string[] { "CloseDate" }))
                         .ToOADate();
-                    if (fixedValue < closeDate)
+                    if (fixedStore < closeDate)
                     {
                         errLine = 14;
                         // The recursive call reads the subsystem from Params, so SystemName is
@@ -284,11 +284,11 @@ namespace Mellaria.SAF.ServFunctions
                     }
 
                     errLine = 37;
-                    double fixedValue2 =
+                    double fixedWages =
                         Conversions.ToInteger(connect.GetOption(0, "DateFixed", "Wages", 0, false));
                     closeDate = Conversions.ToDate(get_ParamsValue(Params, new string[] { "CloseDate" }))
                         .ToOADate();
-                    if (fixedValue2 < closeDate)
+                    if (fixedWages < closeDate)
                     {
                         errLine = 38;
                         set_ParamsValue(Params, new string[] { "SystemName" }, "Wages");
@@ -430,12 +430,12 @@ namespace Mellaria.SAF.ServFunctions
                     // Uncertified documents with a non-empty DealState count as reserved, and
                     // these block the close completely. Only the error is shown and nothing is
                     // certified.
-                    issue = connect.Parent.InitObject(
+                    reserved = connect.Parent.InitObject(
                         "SELECT COUNT(*) AS C FROM GDocument WHERE IsCertified=0 AND DealState<>'' AND DealDate < " +
                         SQLDate(get_ParamsValue(Params, new string[] { "CloseDate" })) + " AND " + where, "", "",
                         "", SAFRecordSetType.rstManual);
                     errLine = 83;
-                    if (Conversions.ToInteger(issue.get_Field("C")) > 0)
+                    if (Conversions.ToInteger(reserved.get_Field("C")) > 0)
                     {
                         errLine = 84;
                         CallBack.MsgBox(77, SStr(safStrings.str_askExistsReserved), SAFMsgBoxStyle.mbsError);
@@ -669,7 +669,7 @@ namespace Mellaria.SAF.ServFunctions
             // TableName is joined directly into the SQL and sets the names used: TableName +
             // "Cat", TableName + "CatRel", and the columns "ID" + TableName and "ID" + TableName +
             // "Cat".
-            ISAFObject mSAFVR = mSAFConnect.Parent.InitObject(
+            ISAFObject clashes = mSAFConnect.Parent.InitObject(
                 "SELECT REL.ID FROM " + TableName + "Cat C, " + TableName + "Cat CNew, " + TableName +
                 "CatRel REL WHERE REL.ID" + TableName + "=" + Conversions.ToString(ID) + " AND C.ID=REL.ID" + TableName +
                 "Cat AND CNew.ID=" + Conversions.ToString(CatID) +
@@ -677,12 +677,12 @@ namespace Mellaria.SAF.ServFunctions
                 Conversions.ToString(ID) + " AND REL.ID" + TableName + "Cat=" + Conversions.ToString(CatID) + ")", "", "",
                 "", SAFRecordSetType.rstManual);
             // No rows means no conflict.
-            if (mSAFVR.EOF)
+            if (clashes.EOF)
             {
                 result = true;
             }
 
-            mSAFVR = null;
+            clashes = null;
             return result;
         }
 
