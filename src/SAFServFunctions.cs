@@ -23,9 +23,9 @@ namespace Mellaria.SAF.ServFunctions
         /// </summary>
         private static void Map_Str(safStrings sID, string s_Eng, string s_Est, string s_Rus = "")
         {
-            strArray[(int)sID, 3] = s_Eng;
-            strArray[(int)sID, 4] = Strings.Len(s_Est) > 0 ? s_Est : s_Eng;
-            strArray[(int)sID, 5] = Strings.Len(s_Rus) > 0 ? s_Rus : s_Eng;
+            strArray[(int)sID, (int)SAFLanguageEnum.eEng] = s_Eng;
+            strArray[(int)sID, (int)SAFLanguageEnum.eEst] = Strings.Len(s_Est) > 0 ? s_Est : s_Eng;
+            strArray[(int)sID, (int)SAFLanguageEnum.eRus] = Strings.Len(s_Rus) > 0 ? s_Rus : s_Eng;
         }
 
         private static void LoadSAFStrings()
@@ -51,67 +51,64 @@ namespace Mellaria.SAF.ServFunctions
 
         private static string SStr(safStrings sID, params object[] Params)
         {
-            int c, d;
+            int c, last;
+            string text = "";
+            // Only ids 1 to 10 are looked up; any other id, including 0, gives an empty string
+            // without reading the table.
+            if (sID >= safStrings.str_askCertifyDocs & sID <= safStrings.str_systemWages)
             {
-                string _string = "";
-                // Only ids 1 to 10 are looked up; any other id, including 0, gives an empty string
-                // without reading the table.
-                if (sID > 0 & sID < (safStrings)11)
+                // A language outside eEng..eRus leaves the text empty, and the check below
+                // then falls back to the English column.
+                if (SAFLang >= SAFLanguageEnum.eEng & SAFLang <= SAFLanguageEnum.eRus)
                 {
-                    // A language outside eEng..eRus leaves the text empty, and the check below
-                    // then falls back to the English column.
-                    if (SAFLang >= SAFLanguageEnum.eEng & SAFLang <= SAFLanguageEnum.eRus)
+                    text = strArray[(int)sID, (int)SAFLang];
+                }
+                if (Strings.Len(text) == 0)
+                {
+                    text = strArray[(int)sID, (int)SAFLanguageEnum.eEng];
+                }
+                // Without arguments the text is returned as stored, with any %s markers left
+                // in.
+                if (Information.UBound(Params, 1) >= 0)
+                {
+                    // The split on %s is case-insensitive, so %S also counts as a marker.
+                    string[] pieces = Strings.Split(text, "%s", -1, CompareMethod.Text);
+                    text = "";
+                    last = Information.UBound(Params, 1);
+                    // The loop runs over the longer of the two lists. Extra arguments go on
+                    // the end, and pieces without an argument are joined with nothing between
+                    // them. Example: "a %s b %s" with one argument "x" splits into "a ", " b "
+                    // and "", which gives "a x b ".
+                    if (Information.UBound(pieces, 1) > last)
                     {
-                        _string = strArray[(int)sID, (int)SAFLang];
+                        last = Information.UBound(pieces, 1);
                     }
-                    if (Strings.Len(_string) == 0)
+
+                    c = 0;
+                    while (c <= last)
                     {
-                        _string = strArray[(int)sID, 3];
-                    }
-                    // Without arguments the text is returned as stored, with any %s markers left
-                    // in.
-                    if (Information.UBound(Params, 1) >= 0)
-                    {
-                        // The split on %s is case-insensitive, so %S also counts as a marker.
-                        string[] arr = Strings.Split(_string, "%s", -1, CompareMethod.Text);
-                        _string = "";
-                        d = Information.UBound(Params, 1);
-                        // The loop runs over the longer of the two lists. Extra arguments go on
-                        // the end, and pieces without an argument are joined with nothing between
-                        // them. Example: "a %s b %s" with one argument "x" splits into "a ", " b "
-                        // and "", which gives "a x b ".
-                        if (Information.UBound(arr, 1) > d)
+                        if (c <= Information.UBound(pieces, 1))
                         {
-                            d = Information.UBound(arr, 1);
+                            text += pieces[c];
+                        }
+                        if (c <= Information.UBound(Params, 1))
+                        {
+                            text += Conversions.ToString(Params[c]);
                         }
 
-                        int upper = d;
-                        c = 0;
-                        while (c <= upper)
+                        checked
                         {
-                            if (c <= Information.UBound(arr, 1))
-                            {
-                                _string += arr[c];
-                            }
-                            if (c <= Information.UBound(Params, 1))
-                            {
-                                _string += Conversions.ToString(Params[c]);
-                            }
-
-                            checked
-                            {
-                                c += 1;
-                            }
+                            c += 1;
                         }
                     }
                 }
-                else
-                {
-                    _string = "";
-                }
-
-                return _string;
             }
+            else
+            {
+                text = "";
+            }
+
+            return text;
         }
 
         /// <summary>
