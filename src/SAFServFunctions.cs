@@ -14,7 +14,7 @@ namespace Mellaria.SAF.ServFunctions
         public static SAFLanguageEnum SAFLang = default;
         private static string[,] strArray;
         private static bool mStringsLoaded;
-        public static readonly DateTime Date0 = new DateTime(599264352000000000L);
+        public static readonly DateTime Date0 = new DateTime(1899, 12, 30);
         
         /// <summary>
         /// Columns 3, 4 and 5 hold English, Estonian and Russian, so a text is found by using the
